@@ -1,0 +1,12 @@
+using System.Security.Claims;
+
+namespace Dx.Api.Extensions
+{
+    public static class ClaimExtensions
+    {
+        public static string Id(this ClaimsPrincipal claim)
+        {
+            return claim.Claims.Single(x => x.Type == ClaimTypes.Email).Value;
+        }
+    }
+}
