@@ -6,7 +6,6 @@ using Dx.Api.Services.BigQuery;
 using Dx.Api.Services.User;
 using Dx.Api.Startup;
 using DevExpress.AspNetCore;
-using DevExpress.DashboardCommon;
 using DevExpress.DashboardWeb;
 using Microsoft.AspNetCore;
 using Microsoft.AspNetCore.Authentication.JwtBearer;

@@ -45,7 +45,7 @@ namespace Dx.Api.Middleware
             catch (IntegrationException e)
             {
                 _logger.LogError(e, e.Content);
-                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), 404, e.Content);
+                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), 500, e.Content);
                 await HandleExceptionAsync("An error occured with a third party, please try again later", context, 500);
             }
             catch (Exception e)

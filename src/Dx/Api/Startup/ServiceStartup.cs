@@ -106,6 +106,7 @@ namespace Dx.Api.Startup
                         {
                             // Log the error
                             Console.WriteLine("JWT validation failed: " + context.Exception?.ToString());
+                            context.Fail(context.Exception!);
                             return Task.CompletedTask;
                         },
                         OnChallenge = context => {
@@ -149,6 +150,7 @@ namespace Dx.Api.Startup
 
             services.AddScoped(typeof(EntityRepository<>));
             services.AddScoped(typeof(IEntityRepository<>), typeof(EntityRepository<>));
+            services.AddCachedRepository<ReportDashboard>(TimeSpan.FromMinutes(5));
         }
 
         private static IServiceCollection AddCachedRepository<T>(this IServiceCollection services, TimeSpan ttl) where T : Entity =>

@@ -1,0 +1,6 @@
+namespace Dx.Api.Domain;
+
+public abstract class Entity
+{
+    public int Id { get; set; }
+}

@@ -1,0 +1,3 @@
+namespace Dx.Api.Domain.Exceptions;
+
+public class BadRequestException(string message) : Exception(message);

@@ -1,0 +1,3 @@
+namespace Dx.Api.Domain.Exceptions;
+
+public class NotFoundException(string message) : Exception(message);

@@ -1,0 +1,8 @@
+namespace Dx.Api.External.User;
+
+public class LoginRequest
+{
+    public string Username { get; set; } = "";
+
+    public string Password { get; set; } = "";
+}

@@ -1,0 +1,14 @@
+CREATE TABLE ReportDashboard (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT NOT NULL,
+    DashboardId TEXT NOT NULL
+);
+
+CREATE TABLE ErrorLog (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Endpoint TEXT NOT NULL,
+    Message TEXT NOT NULL,
+    UserId TEXT,
+    StatusCode INTEGER NOT NULL,
+    Content TEXT
+);
