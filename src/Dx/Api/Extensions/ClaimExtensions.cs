@@ -4,9 +4,9 @@ namespace Dx.Api.Extensions
 {
     public static class ClaimExtensions
     {
-        public static string Id(this ClaimsPrincipal claim)
+        public static string? Id(this ClaimsPrincipal claim)
         {
-            return claim.Claims.Single(x => x.Type == ClaimTypes.Email).Value;
+            return claim.Claims.SingleOrDefault(x => x.Type == ClaimTypes.Email)?.Value;
         }
     }
 }

@@ -34,7 +34,9 @@ namespace Dx.Api.Startup
                 .Build();
 
             // Find all tenant files
-            var tenantFiles = Directory.GetFiles(AppContext.BaseDirectory, "appsettings.*.json").Where(f => !f.EndsWith("appsettings.json")).ToArray();
+            var environments = new[] { environment, Environments.Development, Environments.Staging, Environments.Production };
+            var tenantFiles = Directory.GetFiles(AppContext.BaseDirectory, "appsettings.*.json").Where(f => !f.EndsWith("appsettings.json"))
+                .Where(f => !environments.Contains(Path.GetFileNameWithoutExtension(f).Split('.')[1], StringComparer.OrdinalIgnoreCase)).ToArray();
 
             var groups = tenantFiles
                 .Select(f => new
