@@ -35,8 +35,7 @@ namespace Dx.Api.Startup
 
             // Find all tenant files
             var environments = new[] { environment, Environments.Development, Environments.Staging, Environments.Production };
-            var tenantFiles = Directory.GetFiles(AppContext.BaseDirectory, "appsettings.*.json").Where(f => !f.EndsWith("appsettings.json"))
-                .Where(f => !environments.Contains(Path.GetFileNameWithoutExtension(f).Split('.')[1], StringComparer.OrdinalIgnoreCase)).ToArray();
+            var tenantFiles = Directory.GetFiles(AppContext.BaseDirectory, "appsettings.*.json").Where(f => !f.EndsWith("appsettings.json")).ToArray();
 
             var groups = tenantFiles
                 .Select(f => new
@@ -45,6 +44,7 @@ namespace Dx.Api.Startup
                     Tenant = Path.GetFileNameWithoutExtension(f).Split('.')[1],
                     EnvironmentPart = Path.GetFileNameWithoutExtension(f).Split('.').Skip(2).FirstOrDefault() ?? ""
                 })
+                .Where(x => !environments.Contains(x.Tenant, StringComparer.OrdinalIgnoreCase))
                 .GroupBy(x => x.Tenant);
 
             foreach (var group in groups)
