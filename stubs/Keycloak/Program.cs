@@ -46,11 +46,11 @@ app.MapPost("/realms/{realm}/protocol/openid-connect/token", async (HttpRequest 
     }
     if (settings[$"Clients:{clientId}"] is not { } secret || secret != form["client_secret"])
     {
-        return Results.Json(new { error = "invalid_client" }, statusCode: 401);
+        return Results.Json(new { error = "invalid_client" }, statusCode: StatusCodes.Status401Unauthorized);
     }
     if (settings[$"Users:{username}:Password"] is not { } password || password != form["password"])
     {
-        return Results.Json(new { error = "invalid_grant", error_description = "Invalid user credentials" }, statusCode: 401);
+        return Results.Json(new { error = "invalid_grant", error_description = "Invalid user credentials" }, statusCode: StatusCodes.Status401Unauthorized);
     }
 
     var accessToken = new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor

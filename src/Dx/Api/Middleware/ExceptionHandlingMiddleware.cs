@@ -27,38 +27,38 @@ namespace Dx.Api.Middleware
             catch (UnauthorizedAccessException e)
             {
                 _logger.LogError(e, e.Message);
-                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), 401);
-                await HandleExceptionAsync("You are not authorised to access this resource", context, 401);
+                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), StatusCodes.Status401Unauthorized);
+                await HandleExceptionAsync("You are not authorised to access this resource", context, StatusCodes.Status401Unauthorized);
             }
             catch (BadRequestException e)
             {
                 _logger.LogError(e, e.Message);
-                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), 400);
-                await HandleExceptionAsync("The request is invalid, please provide the correct data", context, 400);
+                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), StatusCodes.Status400BadRequest);
+                await HandleExceptionAsync("The request is invalid, please provide the correct data", context, StatusCodes.Status400BadRequest);
             }
             catch (NotFoundException e)
             {
                 _logger.LogError(e, e.Message);
-                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), 404);
-                await HandleExceptionAsync("The entity requested was not found", context, 404);
+                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), StatusCodes.Status404NotFound);
+                await HandleExceptionAsync("The entity requested was not found", context, StatusCodes.Status404NotFound);
             }
             catch (IntegrationException e)
             {
                 _logger.LogError(e, e.Content);
-                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), 500, e.Content);
-                await HandleExceptionAsync("An error occured with a third party, please try again later", context, 500);
+                await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), StatusCodes.Status500InternalServerError, e.Content);
+                await HandleExceptionAsync("An error occured with a third party, please try again later", context, StatusCodes.Status500InternalServerError);
             }
             catch (Exception e)
             {
                 _logger.LogError(e, e.Message);
                 if (!string.IsNullOrEmpty(TenantContext.CurrentTenant))
                 {
-                    await HandleExceptionAsync("An unexpected error occurred. Please try again later.", context, 500);
-                    await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), 500);
+                    await HandleExceptionAsync("An unexpected error occurred. Please try again later.", context, StatusCodes.Status500InternalServerError);
+                    await errorService.LogError($"{context.Request.Method}:{context.Request.Path}", e, GetUserId(context), StatusCodes.Status500InternalServerError);
                 }
                 else
                 {
-                    await HandleExceptionAsync("No tenant could be identified", context, 400);
+                    await HandleExceptionAsync("No tenant could be identified", context, StatusCodes.Status400BadRequest);
                 }
             }
         }

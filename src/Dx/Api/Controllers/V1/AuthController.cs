@@ -19,9 +19,9 @@ namespace Dx.Api.Controllers.V1
         }
 
         [HttpPost("login")]
-        [ProducesResponseType(typeof(ResponseModel<AuthResponseDTO>), 200)]
-        [ProducesResponseType(typeof(void), 400)]
-        [ProducesResponseType(typeof(void), 401)]
+        [ProducesResponseType(typeof(ResponseModel<AuthResponseDTO>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(void), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(void), StatusCodes.Status401Unauthorized)]
         [AllowAnonymous]
         public async Task<IActionResult> Login([FromBody] LoginRequest request)
         {
