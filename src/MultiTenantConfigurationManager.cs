@@ -52,9 +52,8 @@ public class MultiTenantConfigurationManager : IConfigurationManager<OpenIdConne
         var metadataAddress = $"{config.Keycloak.ApiUrl}/realms/{config.Keycloak.Realm}/.well-known/openid-configuration";
         httpContext.Items["TenantAudience"] = config.Keycloak.ClientId;
 
-        var retriever = new HttpDocumentRetriever { RequireHttps = metadataAddress.StartsWith("https://") };
-        var result = await _retriever.GetConfigurationAsync(metadataAddress, retriever, cancel);
-        return result;
+        var documentRetriever = new HttpDocumentRetriever { RequireHttps = metadataAddress.StartsWith("https://") };
+        return await _retriever.GetConfigurationAsync(metadataAddress, documentRetriever, cancel);
     }
 
     public void RequestRefresh()

@@ -4,9 +4,9 @@ namespace Dx.Api.Extensions
 {
     public static class ClaimExtensions
     {
-        public static string? Id(this ClaimsPrincipal claim)
+        public static string? Id(this ClaimsPrincipal principal)
         {
-            return claim.Claims.SingleOrDefault(x => x.Type == ClaimTypes.Email)?.Value;
+            return principal.Claims.SingleOrDefault(x => x.Type == ClaimTypes.Email)?.Value;
         }
     }
 }
